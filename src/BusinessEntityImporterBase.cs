@@ -423,4 +423,13 @@ namespace TelreRo.TrainingManager.BLL
 
         public MissingLookUpException(string s, Exception ex) : base(s, ex) { }
     }
+
+    public class MissingPersonException : ApplicationException
+    {
+        public MissingPersonException() { }
+
+        public MissingPersonException(string s) : base(s) { }
+
+        public MissingPersonException(string s, Exception ex) : base(s, ex) { }
+    }
 }

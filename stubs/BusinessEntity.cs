@@ -155,7 +155,6 @@ namespace MyGeneration.dOOdads
         /// </summary>
         public string Filter
         {
-            get { return view.RowFilter; }
             set
             {
                 view.RowFilter = value;

@@ -44,7 +44,7 @@ namespace TelreRo.Common.Csv
         /// <returns>False after the last record.</returns>
         public bool ReadNextRecord()
         {
-            if (currentRecord < records.Count) currentRecord++;
+            currentRecord++;
             return currentRecord < records.Count;
         }
 

@@ -273,6 +273,7 @@ namespace TelreRo.TrainingManager.BLL
                     throw new MissingPersonException("Could not identify the format of personnel identifier: '" + PersonnelIdentifier + "'.");
 
                 case PersonnelIdentifierType.PersonnelNumber:
+                    PersonnelIdentifier = PersonnelIdentifier.Trim();
                     personnelList.Filter = "PersonnelBarcode = '" + Utilities.EscapeApostrophes(PersonnelIdentifier) + "'";
                     break;
 
@@ -282,6 +283,7 @@ namespace TelreRo.TrainingManager.BLL
                     break;
 
                 case PersonnelIdentifierType.NameSpaceName:
+                    PersonnelIdentifier = PersonnelIdentifier.Trim();
                     nameArray = PersonnelIdentifier.Split(' ');
                     break;
 

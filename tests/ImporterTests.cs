@@ -137,6 +137,8 @@ namespace TelreRo.TrainingManager.BLL.Tests
             Assert.Equal(1, getPersonnelID("John Smith"));
             Assert.Equal(1, getPersonnelID("Smith John"));
             Assert.Equal(2, getPersonnelID("Jones, Ann (1002)"));
+            Assert.Equal(1, getPersonnelID(" 1001 "));
+            Assert.Equal(2, getPersonnelID(" Ann Jones"));
             Assert.Throws<MissingPersonException>(delegate { getPersonnelID(" "); });
             Assert.Throws<MissingPersonException>(delegate { getPersonnelID("Ann Smith"); });
         }

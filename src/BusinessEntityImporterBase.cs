@@ -305,7 +305,7 @@ namespace TelreRo.TrainingManager.BLL
                 if (personnelList.RowCount == 0)
                 {
                     personnelList.Filter = "FirstName = '" + Utilities.EscapeApostrophes(nameArray[0].Trim()) + "' " +
-                    "AND LastName = '" + Utilities.EscapeApostrophes(nameArray[1].Trim()) + "'"; ;
+                    "AND LastName = '" + Utilities.EscapeApostrophes(nameArray[1].Trim()) + "'";
                 }
             }
 
